@@ -51,6 +51,7 @@ namespace DynamicIPInterface
         /// 动态IP注册
         /// </summary>
         /// <param name="clientNo">动态IP的客户端编号</param>
+        [OperationContract]
         [WebGet(UriTemplate = "RegIp/{clientNo}")]
         string RegIp(string clientNo);
 
@@ -62,6 +63,7 @@ namespace DynamicIPInterface
         /// <param name="btime">查询开始时间，为空时不作查询条件</param>
         /// <param name="etime">查询结束时间，为空时不作查询条件</param>
         /// <returns>符合查询条件的记录</returns>
+        [OperationContract]
         [WebGet(UriTemplate = "Query?clientNo={clientNo}&top={top}&btime={btime}&etime={etime}")]
         List<ClientIpModel> Query(string clientNo, int top, string btime, string etime);
 
@@ -69,6 +71,7 @@ namespace DynamicIPInterface
         /// The empty template binds the service root, so a bare GET on the base address reaches
         /// this operation.
         /// </summary>
+        [OperationContract]
         [WebGet(UriTemplate = "/")]
         string Help();
     }
