@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.Serialization;
 using System.Text;
@@ -64,6 +65,23 @@ namespace DynamicIP.Tests
             {
                 Assert.StartsWith("格式:/Query?clientNo={clientNo}&top={top}", server.GetText(""));
                 Assert.Empty(server.Query("top=5"));
+            }
+        }
+
+        [Fact]
+        public void RegIpRecordsEachClientOnceWithCallerIp()
+        {
+            using (var server = new ServerProcess("DynamicIPServer.exe", 8003))
+            {
+                Assert.EndsWith("-->127.0.0.1", server.GetText("RegIp/first"));
+                Assert.EndsWith("-->127.0.0.1", server.GetText("RegIp/second"));
+                DateTime firstUpdate = server.Query("clientNo=first")[0].UpdateTime;
+                Assert.EndsWith("-->127.0.0.1", server.GetText("RegIp/first"));
+
+                var rows = server.Query("");
+                Assert.Equal(new[] { "first", "second" }, rows.Select(m => m.ClientNo));
+                Assert.All(rows, m => Assert.Equal("127.0.0.1", m.IP));
+                Assert.True(rows[0].UpdateTime > firstUpdate);
             }
         }
     }
