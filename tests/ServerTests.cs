@@ -85,4 +85,21 @@ namespace DynamicIP.Tests
             }
         }
     }
+    public class DynamicIPServerWithMathTests
+    {
+        [Fact]
+        public void ServesRegIpQueryHelpAndAdd()
+        {
+            using (var server = new ServerProcess("DynamicIP.Server.exe", 8001))
+            {
+                Assert.EndsWith("-->127.0.0.1", server.GetText("RegIp/x"));
+                Assert.EndsWith("-->127.0.0.1", server.GetText("RegIp/y"));
+                Assert.EndsWith("-->127.0.0.1", server.GetText("RegIp/x"));
+
+                Assert.Equal("127.0.0.1", Assert.Single(server.Query("clientNo=x")).IP);
+                Assert.StartsWith("格式:/Query?clientNo={clientNo}", server.GetText(""));
+                Assert.Equal("42", server.GetText("Math/Add?a=2&b=40"));
+            }
+        }
+    }
 }

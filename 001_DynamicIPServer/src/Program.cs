@@ -1,4 +1,4 @@
-using DynamicIP.Interface;
+using DynamicIPInterface;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,7 +25,7 @@ namespace DynamicIP.Server
     }
 
 
-    public class ServiceImp : IService, IMyMath
+    public class ServiceImp : IDynamicIpService, IMyMath
     {
         public string RegIp(string clientNo)
         {

@@ -75,4 +75,15 @@ namespace DynamicIPInterface
         [WebGet(UriTemplate = "/")]
         string Help();
     }
+
+    /// <summary>
+    /// 加法运算
+    /// </summary>
+    [ServiceContract]
+    public interface IMyMath
+    {
+        [OperationContract]
+        [WebGet]
+        int Add(int a, int b);
+    }
 }
