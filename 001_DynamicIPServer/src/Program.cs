@@ -8,6 +8,7 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 using System.Text;
+using System.Threading;
 
 namespace DynamicIP.Server
 {
@@ -93,7 +94,7 @@ namespace DynamicIP.Server
         }
         public int GetMaxId()
         {
-            return ++MaxRecId;
+            return Interlocked.Increment(ref MaxRecId);
         }
 
         public string GetDomainBy(string clientNo)
@@ -103,11 +104,14 @@ namespace DynamicIP.Server
 
         public void Save(ClientIpModel model)
         {
-            var target = Update(model);
-            if (target == null)
+            lock (this._Queue)
             {
-                model.RecId = GetMaxId();
-                this.Add(model);
+                var target = Update(model);
+                if (target == null)
+                {
+                    model.RecId = GetMaxId();
+                    this.Add(model);
+                }
             }
         }
 

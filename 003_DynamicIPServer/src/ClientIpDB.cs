@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 namespace DynamicIPServer
 {
@@ -25,7 +26,7 @@ namespace DynamicIPServer
 
         public int GetMaxId()
         {
-            return MaxRecId=MaxRecId+1;
+            return Interlocked.Increment(ref MaxRecId);
         }
 
         public string GetDomainBy(string clientNo)
@@ -35,11 +36,14 @@ namespace DynamicIPServer
 
         public void Save(ClientIpModel model)
         {
-            var tmp=Update(model);
-            if (tmp == null)
+            lock (_Queue)
             {
-                model.RecId = GetMaxId();
-                Add(model);
+                var tmp=Update(model);
+                if (tmp == null)
+                {
+                    model.RecId = GetMaxId();
+                    Add(model);
+                }
             }
         }
         public ClientIpModel Update(ClientIpModel model)
