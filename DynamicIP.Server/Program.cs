@@ -58,8 +58,7 @@ namespace DynamicIP.Server
 
             if (top <= 0)
                 top = 100;
-            var lst = ClientIpDB.Instance.Query(clientNo, top, btime, etime);
-            return lst;
+            return ClientIpDB.Instance.Query(clientNo, top, btime, etime);
         }
 
         public string Help()
@@ -134,8 +133,7 @@ namespace DynamicIP.Server
             {
                 for(int i=0;i< MoveCount;i++)
                 {
-                    ClientIpModel gbVal = null;
-                    this._Queue.TryDequeue(out gbVal);
+                    this._Queue.TryDequeue(out _);
                 }
             }
         }

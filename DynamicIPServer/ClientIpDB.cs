@@ -38,8 +38,8 @@ namespace DynamicIPServer
         {
             lock (_Queue)
             {
-                var tmp=Update(model);
-                if (tmp == null)
+                var target=Update(model);
+                if (target == null)
                 {
                     model.RecId = GetMaxId();
                     Add(model);
@@ -66,8 +66,7 @@ namespace DynamicIPServer
             {
                 for (int i = 0; i < MoveCount; i++)
                 {
-                    ClientIpModel tmp = null;
-                    _Queue.TryDequeue(out tmp);
+                    _Queue.TryDequeue(out _);
                 }
             }
         }
